@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Data;
+using HcUtility.Core;
+using HcDBUtility;
+using log4net;
+
+namespace JobPingTaiWork
+{
+    public class DoWork
+    {
+        /// <summary>
+        /// Uses MFNO as both MFNO and id; ISMAIN is not read here.
+        /// </summary>
+        public static List<Local_Mblnomb> GetMBLNOList(string connStr, string condition)
+        {
+            List<Local_Mblnomb> resultList = new List<Local_Mblnomb>();
+            // condition is run as the whole SQL text, not appended to a fixed query.
+            DataTable dt = QuerySql(connStr, condition);
+            if (dt.Rows.Count > 0)
+            {
+                foreach (DataRow Row in dt.Rows)
+                {
+                    Local_Mblnomb messagebody = new Local_Mblnomb(Row["MBLNO"].ToString());
+                    messagebody.MFNO = Row["MFNO"].ToString();
+                    messagebody.id = Row["MFNO"].ToString();
+                    resultList.Add(messagebody);
+                }
+            }
+            return resultList;
+        }
+
+        /// <summary>
+        /// Same as GetMBLNOList but also reads ISMAIN, so the query must return that column.
+        /// </summary>
+        public static List<Local_Mblnomb> GetMBLNOList_D6(string connStr, string condition)
+        {
+            List<Local_Mblnomb> resultList = new List<Local_Mblnomb>();
+            DataTable dt = QuerySql(connStr, condition);
+            if (dt.Rows.Count > 0)
+            {
+                foreach (DataRow Row in dt.Rows)
+                {
+                    Local_Mblnomb messagebody = new Local_Mblnomb(Row["MBLNO"].ToString());
+                    messagebody.MFNO = Row["MFNO"].ToString();
+                    messagebody.ISMAIN = Row["ISMAIN"].ToString();
+                    resultList.Add(messagebody);
+                }
+            }
+            return resultList;
+        }
+
+        /// <summary>
+        /// 执行查询SQL语句
+        /// </summary>
+        /// <param name="connStr"></param>
+        /// <param name="condition"></param>
+        public static DataTable QuerySql(string connStr,string condition)
+        {
+            // Fill opens and closes the connection itself when it is closed, so no explicit Open
+            // is needed.
+            SqlConnection conn = new SqlConnection(connStr);
+            SqlDataAdapter adp = new SqlDataAdapter(condition, conn);
+            DataTable dt = new DataTable();
+            adp.Fill(dt);
+            return dt;
+        }
+
+        /// <summary>
+        /// 执行SQL语句
+        /// </summary>
+        /// <param name="connStr"></param>
+        /// <param name="SqlStr"></param>
+        public static int ExecSql(string connStr, string SqlStr)
+        {
+            SqlConnection conn = null;
+            SqlCommand cmd = new SqlCommand();
+
+            conn = new SqlConnection(connStr);
+            // The connection is closed only on success; an exception from ExecuteNonQuery leaves
+            // it open.
+            conn.Open();
+            cmd.CommandText = SqlStr;
+            cmd.Connection = conn;
+            cmd.CommandType = CommandType.Text;
+            int ret = cmd.ExecuteNonQuery();
+            conn.Close();
+            return ret;
+        }
+
+        /// <summary>
+        /// 执行带参数的SQL语句
+        /// </summary>
+        /// <param name="connStr"></param>
+        /// <param name="SqlStr"></param>
+        /// <param name="parameters"></param>
+        public static int ExecSql(string connStr, string SqlStr, params SqlParameter[] parameters)
+        {
+            SqlConnection conn = null;
+            SqlCommand cmd = new SqlCommand();
+
+            conn = new SqlConnection(connStr);
+            conn.Open();
+            cmd.CommandText = SqlStr;
+            cmd.Connection = conn;
+            cmd.CommandType = CommandType.Text;
+            // Values go in as parameters, so callers pass data separately from the SQL text.
+            cmd.Parameters.AddRange(parameters);
+            int ret = cmd.ExecuteNonQuery();
+            conn.Close();
+            return ret;
+        }
+    }
+}

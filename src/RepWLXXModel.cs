@@ -1,0 +1,20 @@
+using HcBaseModel;
+using HcDBUtility;
+using HcUtility.Comm;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace JobPingTaiWork
+{
+    /// <summary>
+    /// This is the response shape from the tracking service. code 200 means data is expected to
+    /// hold at least one entry, and msg carries the reason otherwise.
+    /// </summary>
+    public class RepWLXXModel
+    {
+        public int code { get; set; }
+        public List<WLXXModel> data { get; set; }
+        public string msg { get; set; }
+    }
+}
