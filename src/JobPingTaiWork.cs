@@ -1,7 +1,4 @@
-using HcBaseDAL;
-using HcBaseModel;
 using HcDBUtility;
-using HcUtility.Comm;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading.Tasks;
 using Quartz;
 
 namespace JobPingTaiWork
@@ -31,7 +29,7 @@ namespace JobPingTaiWork
         /// 执行方法
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(Quartz.IJobExecutionContext context)
+        public async Task Execute(Quartz.IJobExecutionContext context)
         {
             // Settings arrive as strings in the JobDataMap; a missing or non-numeric day or hour
             // value makes Convert.ToInt32 throw, and the outer catch only logs it.
@@ -255,7 +253,7 @@ namespace JobPingTaiWork
         private string reqUrl { get; set; }//请求url
         private int reqTimeout { get; set; }   //请求超时时间
         private ILog log = LogManager.GetLogger(typeof(JobWLXXGet));
-        public void Execute(Quartz.IJobExecutionContext context)
+        public async Task Execute(Quartz.IJobExecutionContext context)
         {
             try
             {
@@ -443,7 +441,7 @@ namespace JobPingTaiWork
         /// 执行方法
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(Quartz.IJobExecutionContext context)
+        public async Task Execute(Quartz.IJobExecutionContext context)
         {
             log.Debug("Execute开始");
             try
@@ -536,7 +534,7 @@ namespace JobPingTaiWork
         private string reqUrl { get; set; }//请求url
         private int reqTimeout { get; set; }   //请求超时时间
         private ILog log = LogManager.GetLogger(typeof(JobWLXXGet_D6));
-        public void Execute(Quartz.IJobExecutionContext context)
+        public async Task Execute(Quartz.IJobExecutionContext context)
         {
             try
             {

@@ -1,6 +1,4 @@
-using HcBaseModel;
 using HcDBUtility;
-using HcUtility.Comm;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Data.SqlClient;
