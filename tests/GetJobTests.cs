@@ -126,5 +126,18 @@ namespace JobPingTaiWork.Tests
             Assert.Equal("M1", row["MFNO"]);
             Assert.Equal(new DateTime(2026, 12, 3, 8, 0, 0), Convert.ToDateTime(row["STATUSTIME"]));
         }
+
+        [Fact]
+        public void DelMinMblno1RemovesOnlyTheHeadOfItsOwnQueue()
+        {
+            string cs = standIns.NewDatabase();
+            DoWork.ExecSql(cs, "insert into wlxx_mblno_1 (MBLNO,MFNO) values ('Q1','M1'), ('Q2','M2')");
+            DoWork.ExecSql(cs, "insert into WLXX_MBLNO (MBLNO,MFNO) values ('Q1','M1')");
+
+            JobWLXXGet.DelMinMblno_1(cs);
+
+            Assert.Equal("Q2", DoWork.QuerySql(cs, "select MBLNO from wlxx_mblno_1").Rows.Cast<DataRow>().Single()["MBLNO"]);
+            Assert.Equal(new[] { "Q1/M1/" }, SaveJobTests.Queue(cs));
+        }
     }
 }
