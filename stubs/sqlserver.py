@@ -75,7 +75,8 @@ def open_database(name):
                 with open(script, encoding="utf-8-sig") as f:
                     for batch in re.split(r"^\s*GO\s*$", f.read(), flags=re.I | re.M):
                         if batch.strip():
-                            db.run(batch, {}, lambda *token: None)
+                            for _ in db.run(batch, {}):
+                                pass
         except (OSError, sqlite3.Error):
             db.conn.close()
             for suffix in ("", "-wal", "-shm"):
@@ -110,9 +111,10 @@ class Database:
                 self.conn.create_function(name, len(params), call)
                 self.registered.add(name)
 
-    def run(self, sql, params, emit):
-        """Runs a batch; emit(columns, rows) for each result set and emit(None, curcmd, count)
-        for each statement done. Raises sqlite3.Error on the first statement that fails."""
+    def run(self, sql, params):
+        """Runs a batch, yielding (columns, rows, curcmd, count) for each statement done: columns is
+        None but for a result set, count None where no rows are counted. Raises sqlite3.Error on
+        the first statement that fails."""
         match = FUNCTION.match(re.sub(r"--[^\n]*", "", sql))
         if match:
             name, names = match.group(1), re.findall(r"@(\w+)", match.group(2))
@@ -120,18 +122,17 @@ class Database:
                               (name, ",".join(names), match.group(3)))
             functions[self.path][name] = (names, match.group(3))
             self.register_functions()
-            emit(None, 0, None)
+            yield None, None, 0, None
             return
         self.register_functions()
         for statement in translate(sql):
             cursor = self.conn.execute(statement, params)
             if cursor.description:
                 rows = cursor.fetchall()
-                emit([d[0] for d in cursor.description], rows)
-                emit(None, CURCMD["select"], len(rows))
+                yield [d[0] for d in cursor.description], rows, CURCMD["select"], len(rows)
             else:
                 word = statement.split(None, 1)[0].lower()
-                emit(None, CURCMD.get(word, 0), cursor.rowcount if word in CURCMD else None)
+                yield None, None, CURCMD.get(word, 0), cursor.rowcount if word in CURCMD else None
 
 
 # ---- TDS ---------------------------------------------------------------------------------
@@ -291,9 +292,7 @@ class Handler(socketserver.BaseRequestHandler):
                        6: lambda data: done(DONE, DONE_ATTN, 0, 0)}.get(kind)
             if handler is None:
                 break
-            reply = handler(data)
-            if reply is not None:
-                self.send(reply)
+            self.send(handler(data))
         if self.db:
             self.db.conn.close()
 
@@ -318,22 +317,18 @@ class Handler(socketserver.BaseRequestHandler):
                  + envchange(2, b_varchar("us_english"), b_varchar("")) + ack
                  + envchange(4, b_varchar(str(requested)), b_varchar(str(self.packet_size)))
                  + done(DONE, 0, 0, 0))
-        self.send(reply)
         self.packet_size = requested
-        return None
+        return reply
 
     def execute(self, sql, params, done_kind):
         """The tokens of a batch, each statement closed by a done_kind token with DONE_MORE."""
         out = []
-
-        def emit(columns, rows, count=None):
-            if columns is not None:
-                out.append(result_set(columns, rows))
-            else:
-                status = DONE_MORE | (DONE_COUNT if count is not None else 0)
-                out.append(done(done_kind, status, rows, count or 0))
         try:
-            self.db.run(sql, params, emit)
+            for columns, rows, curcmd, count in self.db.run(sql, params):
+                if columns is not None:
+                    out.append(result_set(columns, rows))
+                status = DONE_MORE | (DONE_COUNT if count is not None else 0)
+                out.append(done(done_kind, status, curcmd, count or 0))
             return b"".join(out), 0
         except (sqlite3.Error, ValueError) as e:
             return b"".join(out) + error(str(e)), DONE_ERROR
