@@ -77,15 +77,19 @@ namespace JobPingTaiWork
             SqlCommand cmd = new SqlCommand();
 
             conn = new SqlConnection(connStr);
-            // The connection is closed only on success; an exception from ExecuteNonQuery leaves
-            // it open.
             conn.Open();
             cmd.CommandText = SqlStr;
             cmd.Connection = conn;
             cmd.CommandType = CommandType.Text;
-            int ret = cmd.ExecuteNonQuery();
-            conn.Close();
-            return ret;
+            try
+            {
+                int ret = cmd.ExecuteNonQuery();
+                return ret;
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         /// <summary>
@@ -106,9 +110,15 @@ namespace JobPingTaiWork
             cmd.CommandType = CommandType.Text;
             // Values go in as parameters, so callers pass data separately from the SQL text.
             cmd.Parameters.AddRange(parameters);
-            int ret = cmd.ExecuteNonQuery();
-            conn.Close();
-            return ret;
+            try
+            {
+                int ret = cmd.ExecuteNonQuery();
+                return ret;
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
     }
 }

@@ -311,8 +311,8 @@ namespace JobPingTaiWork
                     {
                         RepWLXXModel rep = JsonConvert.DeserializeObject<RepWLXXModel>(returnjson);
                         // Only code 200 writes statuses. rep.data[0] throws if data is null or
-                        // empty. That error lands in the saveerror1 catch, the entry is not
-                        // deleted, and it is retried on the next run.
+                        // empty. That error lands in the saveerror1 catch, which removes the
+                        // entry so the later ones are not held up; JobWLXXSave queues it again.
                         if (rep.code == 200)
                         {
                             WLXXModel data = rep.data[0];
@@ -357,6 +357,7 @@ namespace JobPingTaiWork
                                     // service returned a non-blank time.
                                     if (!isexists && s.needinsert())
                                     {
+                                        model2 = new edistatusMb();
                                         model2.SetValue("mfno", mfno);
                                         if (!string.IsNullOrWhiteSpace(s.timestr))
                                             model2.SetValue("statustime", s.timestr);
@@ -387,7 +388,8 @@ namespace JobPingTaiWork
                     }
                     catch (Exception ex)
                     {
-                        log.Debug("saveerror1: " + ex.Message);
+                        log.Error("saveerror1: " + ex.Message);
+                        DelMinMblno(connStr);
                     }
                 }
                 catch (Exception e1)
@@ -618,7 +620,8 @@ namespace JobPingTaiWork
                     }
                     catch (Exception ex)
                     {
-                        log.Debug("saveerror1: " + ex.Message);
+                        log.Error("saveerror1: " + ex.Message);
+                        DelMinMblno(connStr);
                     }
                 }
                 catch (Exception e1)

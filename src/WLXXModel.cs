@@ -143,7 +143,7 @@ namespace JobPingTaiWork
             }
             statusList.Add(tongYiZhuangZaiFangXing);
             //标记报关单放行
-            if (baoGuandanFangXing.status == "已放行" && tongYiZhuangZaiFangXing.havetime)
+            if (baoGuandanFangXing.status == "已放行" && baoGuandanFangXing.havetime)
             {
                 baoGuandanFangXing.status = "报关单放行";
                 baoGuandanFangXing.insert = true;

@@ -34,9 +34,15 @@ namespace JobPingTaiWork
             WebResponse wr = req.GetResponse();
             StreamReader sr = new StreamReader(wr.GetResponseStream());
 
-            result = sr.ReadToEnd();
-            wr.Close();
-            sr.Close();
+            try
+            {
+                result = sr.ReadToEnd();
+            }
+            finally
+            {
+                wr.Close();
+                sr.Close();
+            }
 
             return result;
         }
@@ -102,7 +108,7 @@ namespace JobPingTaiWork
             request.Headers.Add("Accept-Encoding", "gzip, deflate");
 
             // Pairs are joined as key=value separated by &, in dictionary order. Keys and values
-            // are concatenated as given.
+            // are URL-encoded.
             if (dic.Count > 0)
             {
                 var stringBuilder = string.Empty;
@@ -112,7 +118,7 @@ namespace JobPingTaiWork
                     {
                         stringBuilder += "&";
                     }
-                    stringBuilder += item.Key + "=" + item.Value;
+                    stringBuilder += WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value);
                 }
 
                 var payload = Encoding.UTF8.GetBytes(stringBuilder);

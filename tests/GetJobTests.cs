@@ -37,7 +37,8 @@ namespace JobPingTaiWork.Tests
         {
             return DoWork.QuerySql(connStr, "select * from op_seae_edi_status order by STATUSTEXT").Rows.Cast<DataRow>()
                 .Select(r => r["MFNO"] + "/" + r["MBLNO"] + "/" + r["STATUSTEXT"] + "/"
-                    + Convert.ToDateTime(r["STATUSTIME"]).ToString("yyyy-MM-dd HH:mm") + "/" + r["ShenBaoXiangShu"])
+                    + (Convert.ToString(r["STATUSTIME"]) == "" ? "" : Convert.ToDateTime(r["STATUSTIME"]).ToString("yyyy-MM-dd HH:mm"))
+                    + "/" + r["ShenBaoXiangShu"])
                 .ToArray();
         }
 
@@ -45,19 +46,24 @@ namespace JobPingTaiWork.Tests
         public async Task JobWLXXGetWritesTheServiceStatusesAndDequeuesTheBill()
         {
             string cs = standIns.NewDatabase();
-            DoWork.ExecSql(cs, "insert into WLXX_MBLNO (MBLNO,MFNO) values ('GB1','GM1'), ('UNKNOWN','GMX')");
+            DoWork.ExecSql(cs, "insert into WLXX_MBLNO (MBLNO,MFNO) values ('GB1','GM1'), ('BAD','GMB'), ('UNKNOWN','GMX')");
             var record = new WLXXModel
             {
                 PreAllocationResult = "接受申报", YuPeiShiJian = "2026-12-01 08:00:00",
-                ArrivalResult = "接受申报_运抵正常", YunDiShiJian = "2026-12-02 09:30:00", ShenBaoXiangShu = "3"
+                ArrivalResult = "接受申报_运抵正常", YunDiShiJian = "", ShenBaoXiangShu = "3"
             };
-            Track(new Dictionary<string, WLXXModel> { ["GB1"] = record });
+            Track(new Dictionary<string, WLXXModel>
+            {
+                ["GB1"] = record, ["BAD"] = new WLXXModel { PreAllocationResult = "接受申报", YuPeiShiJian = "not a time" }
+            });
 
+            // A status without a time takes none from the one inserted before it.
             await StandIns.Fire<JobWLXXGet>(GetData(cs));
-            Assert.Equal(new[] { "GM1/GB1/接受申报/2026-12-01 08:00/3", "GM1/GB1/运抵正常/2026-12-02 09:30/3" }, Statuses(cs));
-            Assert.Equal(new[] { "UNKNOWN/GMX/" }, SaveJobTests.Queue(cs));
+            Assert.Equal(new[] { "GM1/GB1/接受申报/2026-12-01 08:00/3", "GM1/GB1/运抵正常//3" }, Statuses(cs));
+            Assert.Equal(new[] { "BAD/GMB/", "UNKNOWN/GMX/" }, SaveJobTests.Queue(cs));
 
-            // An unknown bill leaves the queue and writes nothing.
+            // A record that fails to save and an unknown bill both leave the queue and write nothing.
+            await StandIns.Fire<JobWLXXGet>(GetData(cs));
             await StandIns.Fire<JobWLXXGet>(GetData(cs));
             Assert.Empty(SaveJobTests.Queue(cs));
             Assert.Equal(2, Statuses(cs).Length);

@@ -34,7 +34,7 @@ namespace JobPingTaiWork.Tests
         }
 
         [Fact]
-        public void LoadingReleaseNeedsALoadingTimeAndSoDoesDeclarationRelease()
+        public void EachReleaseNeedsItsOwnTime()
         {
             var model = AllReached();
             model.ZhuangZaiShiJian = " ";
@@ -42,8 +42,14 @@ namespace JobPingTaiWork.Tests
             var list = model.getstatusList();
 
             Assert.False(list[2].needinsert());
-            Assert.False(list[3].needinsert());
+            Assert.True(list[3].needinsert());
             Assert.True(list[0].needinsert());
+
+            model = AllReached();
+            model.FangXingShiJian = "";
+            list = model.getstatusList();
+            Assert.True(list[2].needinsert());
+            Assert.False(list[3].needinsert());
         }
 
         [Fact]

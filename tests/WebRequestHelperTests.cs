@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using JobPingTaiWork;
 using Xunit;
 
@@ -43,11 +44,14 @@ namespace JobPingTaiWork.Tests
             });
 
             Assert.Equal("GET GET", WebRequestHelper.DoGet(url));
-            string answer = WebRequestHelper.DoPost(url, new Dictionary<string, string> { ["bno"] = "提单1", ["type"] = "0" });
+            string answer = WebRequestHelper.DoPost(url, new Dictionary<string, string> { ["bno"] = "提单1&x=1+2%", ["type"] = "0" });
             await server;
 
             Assert.Equal("{\"msg\":\"已收到\"}", answer);
-            Assert.Equal("application/x-www-form-urlencoded bno=提单1&type=0", received);
+            Assert.StartsWith("application/x-www-form-urlencoded ", received);
+            var fields = HttpUtility.ParseQueryString(received.Substring(received.IndexOf(' ') + 1));
+            Assert.Equal("提单1&x=1+2%", fields["bno"]);
+            Assert.Equal("0", fields["type"]);
         }
     }
 }
