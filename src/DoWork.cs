@@ -21,10 +21,10 @@ namespace JobPingTaiWork
             {
                 foreach (DataRow Row in dt.Rows)
                 {
-                    Local_Mblnomb messagebody = new Local_Mblnomb(Row["MBLNO"].ToString());
-                    messagebody.MFNO = Row["MFNO"].ToString();
-                    messagebody.id = Row["MFNO"].ToString();
-                    resultList.Add(messagebody);
+                    Local_Mblnomb mblno = new Local_Mblnomb(Row["MBLNO"].ToString());
+                    mblno.MFNO = Row["MFNO"].ToString();
+                    mblno.id = Row["MFNO"].ToString();
+                    resultList.Add(mblno);
                 }
             }
             return resultList;
@@ -41,10 +41,10 @@ namespace JobPingTaiWork
             {
                 foreach (DataRow Row in dt.Rows)
                 {
-                    Local_Mblnomb messagebody = new Local_Mblnomb(Row["MBLNO"].ToString());
-                    messagebody.MFNO = Row["MFNO"].ToString();
-                    messagebody.ISMAIN = Row["ISMAIN"].ToString();
-                    resultList.Add(messagebody);
+                    Local_Mblnomb mblno = new Local_Mblnomb(Row["MBLNO"].ToString());
+                    mblno.MFNO = Row["MFNO"].ToString();
+                    mblno.ISMAIN = Row["ISMAIN"].ToString();
+                    resultList.Add(mblno);
                 }
             }
             return resultList;

@@ -56,21 +56,21 @@ namespace JobPingTaiWork
                 // empty HBLNO, so in practice MBLNO is always the value returned.
                 string mSql =
                    " Select case when isnull(HBLNO,'')<>'' then HBLNO else MBLNO end MBLNO,MFNO from op_seae_edi ";
-                string BD_date = "";
+                string dateColumn = "";
                 // TimeType picks the date column used for filtering and ordering. If it matches
-                // none of the three values, BD_date stays empty, the SQL is malformed, and the
+                // none of the three values, dateColumn stays empty, the SQL is malformed, and the
                 // query throws into the outer catch.
                 if (TimeType == "录入日期")
                 {
-                    BD_date = " INPUTDATE ";
+                    dateColumn = " INPUTDATE ";
                 }
                 if (TimeType == "发送日期")
                 {
-                    BD_date = " SENDTIME ";
+                    dateColumn = " SENDTIME ";
                 }
                 if (TimeType == "开船日期")
                 {
-                    BD_date = " ETD ";
+                    dateColumn = " ETD ";
                 }
 
                 // The window is [today - StartDays, today - EndDays + 1), compared against
@@ -87,11 +87,11 @@ namespace JobPingTaiWork
                     EndDate = System.DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
                 }
 
-                mSql += string.Format(" where isnull(HBLNO,'')='' and {0}>='{1}' and {2}<'{3}' ", BD_date, StartDate, BD_date, EndDate);
+                mSql += string.Format(" where isnull(HBLNO,'')='' and {0}>='{1}' and {2}<'{3}' ", dateColumn, StartDate, dateColumn, EndDate);
                 // This skips records that already have an '接受申报' status and records whose
                 // dbo.getblno(mfno) value is already queued, so the same shipment is not queued
                 // again.
-                mSql += " and not exists (select 1 from op_seae_edi_status where mfno=op_seae_edi.mfno and statustext= '接受申报' ) and dbo.getblno(mfno) not in(select mblno from wlxx_mblno) and isnull(ISdelete,0)=0 order by " + BD_date;
+                mSql += " and not exists (select 1 from op_seae_edi_status where mfno=op_seae_edi.mfno and statustext= '接受申报' ) and dbo.getblno(mfno) not in(select mblno from wlxx_mblno) and isnull(ISdelete,0)=0 order by " + dateColumn;
                 List<Local_Mblnomb> MBLNOList = DoWork.GetMBLNOList(connStr, mSql);
                 // An empty result ends the run without opening the write transaction.
                 if (MBLNOList.Count == 0)
@@ -208,26 +208,26 @@ namespace JobPingTaiWork
         /// </summary>
         public static List<string> getSaveSql(List<Local_Mblnomb> MBLNOList)
         {
-            List<string> tbSssList = new List<string>();
+            List<string> saveSqlList = new List<string>();
             foreach (Local_Mblnomb mblno in MBLNOList)
             {
                 string strValue = " insert into WLXX_MBLNO (MBLNO,MFNO) select '" + SqlEscape(mblno.MBLNO) + "','" + SqlEscape(mblno.MFNO) + "' where not exists(select 1 from WLXX_MBLNO where MBLNO = '" + SqlEscape(mblno.MBLNO) + "') ";
-                tbSssList.Add(strValue);
+                saveSqlList.Add(strValue);
             }
-            return tbSssList;
+            return saveSqlList;
         }
         public static List<string> getSaveSql_D6(List<Local_Mblnomb> MBLNOList)
         {
-            List<string> tbSssList = new List<string>();
+            List<string> saveSqlList = new List<string>();
             foreach (Local_Mblnomb mblno in MBLNOList)
             {
                 // ISMAIN is inserted unquoted, so it must be a numeric literal. The D6 query
                 // supplies 0 or 1. An empty ISMAIN would produce invalid SQL and roll back the
                 // batch.
                 string strValue = " insert into WLXX_MBLNO (MBLNO,MFNO,ISMAIN) select '" + SqlEscape(mblno.MBLNO) + "','" + SqlEscape(mblno.MFNO) + "'," + mblno.ISMAIN + " where not exists(select 1 from WLXX_MBLNO where MBLNO = '" + SqlEscape(mblno.MBLNO) + "') ";
-                tbSssList.Add(strValue);
+                saveSqlList.Add(strValue);
             }
-            return tbSssList;
+            return saveSqlList;
         }
 
         private string _MBLNO = string.Empty;       //MBLNO号
@@ -317,17 +317,17 @@ namespace JobPingTaiWork
                         {
                             WLXXModel data = rep.data[0];
 
-                            edistatusMb model2 = new edistatusMb();
-                            List<edistatusMb> model_list2 = EdiStatusDAL.GetDataList(connStr, " MFNO='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
-                            List<WLXXModel.cdstatus> stautsList = data.getstatusList();
-                            if (stautsList.Count > 0)
+                            edistatusMb model = new edistatusMb();
+                            List<edistatusMb> model_list = EdiStatusDAL.GetDataList(connStr, " MFNO='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
+                            List<WLXXModel.cdstatus> statusList = data.getstatusList();
+                            if (statusList.Count > 0)
                             {
-                                foreach (WLXXModel.cdstatus s in stautsList)
+                                foreach (WLXXModel.cdstatus s in statusList)
                                 {
                                     bool isexists = false;
-                                    if (model_list2.Count > 0)
+                                    if (model_list.Count > 0)
                                     {
-                                        foreach (edistatusMb m in model_list2)
+                                        foreach (edistatusMb m in model_list)
                                         {
                                             // Existing rows are matched by status text. A status
                                             // that needinsert() accepts updates its time and box
@@ -337,17 +337,17 @@ namespace JobPingTaiWork
                                             {
                                                 if (s.needinsert())
                                                 {
-                                                    model2 = m;
-                                                    model2.SetValue("statustime", s.timestr);
-                                                    model2.SetValue("ShenBaoXiangShu", data.ShenBaoXiangShu);
-                                                    model2.DbOperationType = DbOperationType.Update;
+                                                    model = m;
+                                                    model.SetValue("statustime", s.timestr);
+                                                    model.SetValue("ShenBaoXiangShu", data.ShenBaoXiangShu);
+                                                    model.DbOperationType = DbOperationType.Update;
                                                     isexists = true;
-                                                    EdiStatusDAL.Update(model2);
+                                                    EdiStatusDAL.Update(model);
                                                 }
                                                 else
                                                 {
-                                                    model2 = m;
-                                                    EdiStatusDAL.Delete(model2);
+                                                    model = m;
+                                                    EdiStatusDAL.Delete(model);
                                                 }
                                             }
                                         }
@@ -357,15 +357,15 @@ namespace JobPingTaiWork
                                     // service returned a non-blank time.
                                     if (!isexists && s.needinsert())
                                     {
-                                        model2 = new edistatusMb();
-                                        model2.SetValue("mfno", mfno);
+                                        model = new edistatusMb();
+                                        model.SetValue("mfno", mfno);
                                         if (!string.IsNullOrWhiteSpace(s.timestr))
-                                            model2.SetValue("statustime", s.timestr);
-                                        model2.SetValue("statustext", s.status);
-                                        model2.SetValue("ShenBaoXiangShu", data.ShenBaoXiangShu);
-                                        model2.DbOperationType = DbOperationType.Insert;
-                                        model2.SetValue("mblno", mblno);
-                                        EdiStatusDAL.Insert(model2);
+                                            model.SetValue("statustime", s.timestr);
+                                        model.SetValue("statustext", s.status);
+                                        model.SetValue("ShenBaoXiangShu", data.ShenBaoXiangShu);
+                                        model.DbOperationType = DbOperationType.Insert;
+                                        model.SetValue("mblno", mblno);
+                                        EdiStatusDAL.Insert(model);
                                     }
                                 }
 
@@ -460,14 +460,14 @@ namespace JobPingTaiWork
                 #region 第一部分：操作sql sever 生产库,获取SeaE提单
                 // Any TimeType other than the two listed falls back to filtering on 录入日期, so the
                 // SQL is never left without a column.
-                string ctype = "录入日期";
+                string dateColumn = "录入日期";
                 if (TimeType == "录入日期")
                 {
-                    ctype = " 录入日期 ";
+                    dateColumn = " 录入日期 ";
                 }
                 if (TimeType == "开船日期")
                 {
-                    ctype = " 开船日期 ";
+                    dateColumn = " 开船日期 ";
                 }
 
                 string StartDate = System.DateTime.Now.AddDays(-StartDays).ToString("yyyy-MM-dd");
@@ -476,7 +476,7 @@ namespace JobPingTaiWork
                 // ISMAIN is 1 for a master bill and 0 for a house bill. Because the where clause
                 // requires an empty 分提单号, every row queued here gets ISMAIN=1.
                 string mSql = " select 编号 MFNO,case when isnull(分提单号,'')<>'' then 分提单号 else 主提单号 end MBLNO,case when isnull(分提单号,'')<>'' then 0 else 1 end ISMAIN from t_op_seae_edi ";
-                mSql += string.Format(" where  isnull(分提单号,'')='' and EDI类型='CN' and {0}>='{1}' and {2}<'{3}' and isnull(申报状态,'')='' order by 录入日期 desc", ctype, StartDate, ctype, EndDate);
+                mSql += string.Format(" where  isnull(分提单号,'')='' and EDI类型='CN' and {0}>='{1}' and {2}<'{3}' and isnull(申报状态,'')='' order by 录入日期 desc", dateColumn, StartDate, dateColumn, EndDate);
                 List<Local_Mblnomb> MBLNOList = DoWork.GetMBLNOList_D6(connStr, mSql);
                 if (MBLNOList.Count == 0)
                 {
@@ -590,17 +590,17 @@ namespace JobPingTaiWork
                         {
                             WLXXModel data = rep.data[0];
 
-                            edistatusMb model2 = new edistatusMb();
-                            List<edistatusMb_D6> model_list2 = EdiStatusDAL_D6.GetDataList(connStr, " 编号='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
-                            if (model_list2.Count > 0)
+                            edistatusMb model = new edistatusMb();
+                            List<edistatusMb_D6> model_list = EdiStatusDAL_D6.GetDataList(connStr, " 编号='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
+                            if (model_list.Count > 0)
                             {
-                                edistatusMb_D6 item2 = model_list2[0];
+                                edistatusMb_D6 item = model_list[0];
                                 // The row is written only when the latest status string, computed
                                 // for this ISMAIN, differs from the stored one. This avoids
                                 // rewriting an unchanged status.
-                                if (item2.GetValue("申报状态") != data.getlaststatus_str_D6(ismain))
+                                if (item.GetValue("申报状态") != data.getlaststatus_str_D6(ismain))
                                 {
-                                    EdiStatusDAL_D6.Update(data, item2.GetValue("编号"), ismain);
+                                    EdiStatusDAL_D6.Update(data, item.GetValue("编号"), ismain);
                                 }
                             }
                             // This runs even when no matching record was found by 编号, so a number

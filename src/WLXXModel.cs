@@ -198,18 +198,18 @@ namespace JobPingTaiWork
             // nothing.
             List<cdstatus> statusList = getstatusList_D6();
             cdstatus edistatus = new cdstatus("", "1900-01-01");
-            foreach (cdstatus Stringdate in statusList)
+            foreach (cdstatus entry in statusList)
             {
                 // The strict greater-than means a status dated 1900-01-01 or earlier never wins,
                 // and on equal times the earlier entry in the list stays.
-                if (Stringdate.Time > edistatus.Time && Stringdate.insert)
+                if (entry.Time > edistatus.Time && entry.insert)
                 {
                     // When ISMAIN is "0", loading release is never chosen as the last status.
-                    if (!(ISMAIN == "0" && Stringdate.status == "装载放行"))
+                    if (!(ISMAIN == "0" && entry.status == "装载放行"))
                     {
-                        edistatus.status = Stringdate.status;
-                        edistatus.insert = Stringdate.insert;
-                        edistatus.settime(Stringdate.timestr);
+                        edistatus.status = entry.status;
+                        edistatus.insert = entry.insert;
+                        edistatus.settime(entry.timestr);
                     }
                 }
             }

@@ -111,17 +111,17 @@ namespace JobPingTaiWork
             // are URL-encoded.
             if (dic.Count > 0)
             {
-                var stringBuilder = string.Empty;
+                var postData = string.Empty;
                 foreach (var item in dic)
                 {
-                    if (stringBuilder.Length > 0)
+                    if (postData.Length > 0)
                     {
-                        stringBuilder += "&";
+                        postData += "&";
                     }
-                    stringBuilder += WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value);
+                    postData += WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value);
                 }
 
-                var payload = Encoding.UTF8.GetBytes(stringBuilder);
+                var payload = Encoding.UTF8.GetBytes(postData);
                 request.ContentType = "application/x-www-form-urlencoded";
                 // ContentLength is taken from the encoded byte array, so it always matches what is
                 // written.
