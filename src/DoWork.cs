@@ -73,18 +73,16 @@ namespace JobPingTaiWork
         /// <param name="SqlStr"></param>
         public static int ExecSql(string connStr, string SqlStr)
         {
-            SqlConnection conn = null;
             SqlCommand cmd = new SqlCommand();
 
-            conn = new SqlConnection(connStr);
+            SqlConnection conn = new SqlConnection(connStr);
             conn.Open();
             cmd.CommandText = SqlStr;
             cmd.Connection = conn;
             cmd.CommandType = CommandType.Text;
             try
             {
-                int ret = cmd.ExecuteNonQuery();
-                return ret;
+                return cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -100,10 +98,9 @@ namespace JobPingTaiWork
         /// <param name="parameters"></param>
         public static int ExecSql(string connStr, string SqlStr, params SqlParameter[] parameters)
         {
-            SqlConnection conn = null;
             SqlCommand cmd = new SqlCommand();
 
-            conn = new SqlConnection(connStr);
+            SqlConnection conn = new SqlConnection(connStr);
             conn.Open();
             cmd.CommandText = SqlStr;
             cmd.Connection = conn;
@@ -112,8 +109,7 @@ namespace JobPingTaiWork
             cmd.Parameters.AddRange(parameters);
             try
             {
-                int ret = cmd.ExecuteNonQuery();
-                return ret;
+                return cmd.ExecuteNonQuery();
             }
             finally
             {

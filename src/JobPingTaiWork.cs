@@ -317,7 +317,7 @@ namespace JobPingTaiWork
                         {
                             WLXXModel data = rep.data[0];
 
-                            edistatusMb model = new edistatusMb();
+                            edistatusMb model;
                             List<edistatusMb> model_list = EdiStatusDAL.GetDataList(connStr, " MFNO='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
                             List<WLXXModel.cdstatus> statusList = data.getstatusList();
                             if (statusList.Count > 0)
@@ -590,7 +590,6 @@ namespace JobPingTaiWork
                         {
                             WLXXModel data = rep.data[0];
 
-                            edistatusMb model = new edistatusMb();
                             List<edistatusMb_D6> model_list = EdiStatusDAL_D6.GetDataList(connStr, " 编号='" + Local_Mblnomb.SqlEscape(mfno) + "' ");
                             if (model_list.Count > 0)
                             {
